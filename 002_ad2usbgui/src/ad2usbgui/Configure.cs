@@ -1,6 +1,6 @@
 using System;
 using Gtk; 
-using ModuleManager;
+using ad2usbgui.api;
 
 namespace ad2usbgui {
 

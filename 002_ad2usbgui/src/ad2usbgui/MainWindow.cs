@@ -281,7 +281,7 @@ namespace ad2usbgui
 		{
 			try
 			{			
-				string modulepath = Path.Combine(Path.GetDirectoryName(qf.m_exe.Location), "modules" + Path.DirectorySeparatorChar);
+				string modulepath = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(qf.m_exe.Location), "modules" + System.IO.Path.DirectorySeparatorChar);
 				
 				DirectoryInfo d = new DirectoryInfo(modulepath);
 				FileInfo[] Files = d.GetFiles("*.dll");
@@ -386,14 +386,14 @@ namespace ad2usbgui
 				// The resource paths depend on m_exe, so this must come before ReadConfig and
 				// every image lookup.
 				qf.m_exe 					= 	Assembly.GetEntryAssembly();
-				qf.m_resourcePath 			= 	Path.Combine(Path.GetDirectoryName(qf.m_exe.Location), "resources" + Path.DirectorySeparatorChar);	
-				qf.m_extra_resourcePath 	= 	Path.Combine(Path.GetDirectoryName(qf.m_exe.Location), "myresources" + Path.DirectorySeparatorChar);
+				qf.m_resourcePath 			= 	System.IO.Path.Combine(System.IO.Path.GetDirectoryName(qf.m_exe.Location), "resources" + System.IO.Path.DirectorySeparatorChar);	
+				qf.m_extra_resourcePath 	= 	System.IO.Path.Combine(System.IO.Path.GetDirectoryName(qf.m_exe.Location), "myresources" + System.IO.Path.DirectorySeparatorChar);
 				
 				ReadConfig();
 				
 				Pango.FontDescription fontdes = new Pango.FontDescription ();
 				fontdes.Family="Monospace";
-				fontdes.Size = Pango.Scale.PangoScale * qf.m_Config.m_fontsize;
+				fontdes.Size = (int)(Pango.Scale.PangoScale * qf.m_Config.m_fontsize);
 				txtLog.ModifyFont(fontdes);
 			
 				// 32 spaces, which is two blank 16-character LCD rows, so UpdateDisplay draws a
@@ -402,8 +402,8 @@ namespace ad2usbgui
 
 				UpdateDisplay();
 				
-				string path=Path.Combine(Path.GetDirectoryName(qf.m_exe.Location), "serverCert.p12");
-				string path2=Path.Combine(Path.GetDirectoryName(qf.m_exe.Location), "clientCert.p12");
+				string path=System.IO.Path.Combine(System.IO.Path.GetDirectoryName(qf.m_exe.Location), "serverCert.p12");
+				string path2=System.IO.Path.Combine(System.IO.Path.GetDirectoryName(qf.m_exe.Location), "clientCert.p12");
 				System.Security.Cryptography.X509Certificates.X509Certificate2 cert=null;				
 				System.Security.Cryptography.X509Certificates.X509Certificate2 cert2=null;				
 				// Server and client are exclusive: when the socket server is enabled, the client
@@ -604,7 +604,7 @@ namespace ad2usbgui
 			string[] resnames=qf.m_exe.GetManifestResourceNames();
 			
 			// first try to load from the "myresources/" directory
-			FilePath=Path.Combine(qf.m_extra_resourcePath,ImageFile);
+			FilePath=System.IO.Path.Combine(qf.m_extra_resourcePath,ImageFile);
 			if(File.Exists(FilePath))
 			{
 				Gtk.Image img=new Gtk.Image(FilePath);
@@ -614,7 +614,7 @@ namespace ad2usbgui
 			else
 			{
 				// then try to load from the "resources/" directory
-				FilePath=Path.Combine(qf.m_resourcePath,ImageFile);
+				FilePath=System.IO.Path.Combine(qf.m_resourcePath,ImageFile);
 				if(File.Exists(FilePath))
 				{
 					Gtk.Image img=new Gtk.Image(FilePath);
@@ -636,7 +636,7 @@ namespace ad2usbgui
 					if(!found)
 					{
 						// use the alt file from the resources folder
-						FilePath=Path.Combine(qf.m_resourcePath,alt);
+						FilePath=System.IO.Path.Combine(qf.m_resourcePath,alt);
 						if(File.Exists(FilePath))
 						{
 							Gtk.Image img=new Gtk.Image(FilePath);
@@ -1191,7 +1191,7 @@ namespace ad2usbgui
 					{
 						// "!VER:" line, comma separated. Field 1 is shown as the version. If the
 						// line has no comma, "ERROR" is shown.
-						string[] parts=qf.m_Buffer.Split(new Char[] {','});
+						string[] parts=qf.m_Buffer.Split(new char[] {','});
 						InsertTextView("Found Version String",false,true,true);						
 						string versionnumber = String.Empty;
 
@@ -1233,7 +1233,7 @@ namespace ad2usbgui
 						SetState(SystemState.WaitVersion,1000);
 						// Reached after a firmware upload. The saved "!CONFIG>..." line is split
 						// at '>' and the part after it is sent back with "C" to restore settings.
-						string[] parts=qf.m_ad2usbConfigString.Split(new Char[] {'>'});						
+						string[] parts=qf.m_ad2usbConfigString.Split(new char[] {'>'});						
 						string ss=String.Empty;
 						try 
 						{
@@ -2632,7 +2632,7 @@ namespace ad2usbgui
 		{
 			XmlDocument myDoc = new XmlDocument();
 			myDoc.XmlResolver = null;
-			string myPath = Path.Combine(Path.GetDirectoryName(qf.m_exe.Location), "ad2usbgui.exe.config");				
+			string myPath = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(qf.m_exe.Location), "ad2usbgui.exe.config");				
 			myDoc.Load(myPath);
 			XmlNode node = myDoc.SelectSingleNode("configuration/appSettings");
 			foreach (XmlNode childNode in node)
@@ -2663,8 +2663,8 @@ namespace ad2usbgui
 			string myPath;
 			string mysetxPath=string.Empty;
 			string myxPath;
-			myPath=Path.Combine(Path.GetDirectoryName(qf.m_exe.Location), "mysettings.config");			
-			myxPath=Path.Combine(Path.GetDirectoryName(qf.m_exe.Location), "ad2usbgui.exe.config");				
+			myPath=System.IO.Path.Combine(System.IO.Path.GetDirectoryName(qf.m_exe.Location), "mysettings.config");			
+			myxPath=System.IO.Path.Combine(System.IO.Path.GetDirectoryName(qf.m_exe.Location), "ad2usbgui.exe.config");				
 			
 			// Load an exsiting config file.			
 			if(File.Exists(myPath))

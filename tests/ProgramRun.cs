@@ -1,0 +1,208 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace ad2usbgui.tests
+{
+	/// <summary>
+	/// Runs the built program from a copy of its folder, as a user starts it, with the device
+	/// stand-in behind a pty (serial) or a TCP port (socket client), and reads what it prints.
+	/// </summary>
+	public class ProgramRun : IDisposable
+	{
+		public static readonly string Root = FindRoot();
+		public readonly string Dir = Path.Combine(Path.GetTempPath(), "ad2usbgui-" + Guid.NewGuid().ToString("N"));
+		public readonly string Scenario;
+		public int Port;
+		readonly StringBuilder m_output = new StringBuilder();
+		readonly StringBuilder m_device = new StringBuilder();
+		readonly List<Process> m_processes = new List<Process>();
+		Process m_program;
+
+		/// <param name="link">"serial", "socket" or null for no device.</param>
+		public ProgramRun(string link = null, IDictionary<string, string> settings = null, params string[] scenario)
+		{
+			Copy(Path.Combine(Root, "002_ad2usbgui", "bin"), Dir);
+			Scenario = Path.Combine(Dir, "scenario.txt");
+			File.WriteAllLines(Scenario, scenario);
+			var keys = new Dictionary<string, string> { { "CommPort", "false" } };
+			string device = "EXEC:\"python3 " + Path.Combine(Root, "stubs", "ad2usb-device", "ad2usb-device.py") + " " + Scenario + "\"";
+			if (link == "serial")
+			{
+				keys["CommPort"] = "true";
+				keys["CommPort_Name"] = Path.Combine(Dir, "pty");
+				Start("socat", "PTY,link=" + keys["CommPort_Name"] + ",raw,echo=0 " + device, m_device);
+				WaitUntil(() => File.Exists(keys["CommPort_Name"]), 10);
+			}
+			else if (link == "socket")
+			{
+				Port = FreePort();
+				keys["SocketClient"] = "true";
+				keys["SocketClient_port"] = Port.ToString();
+				Start("socat", "TCP-LISTEN:" + Port + ",bind=127.0.0.1,reuseaddr,fork " + device, m_device);
+				WaitUntil(() => Connects(Port), 10);
+			}
+			foreach (var pair in settings ?? new Dictionary<string, string>())
+			{
+				keys[pair.Key] = pair.Value;
+			}
+			File.WriteAllText(Path.Combine(Dir, "mysettings.config"), "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<appSettings>\n" +
+				string.Concat(keys.Select(k => "  <add key=\"" + k.Key + "\" value=\"" + k.Value + "\" />\n")) + "</appSettings>\n");
+		}
+
+		public ProgramRun Start()
+		{
+			var info = new ProcessStartInfo("mono", "ad2usbgui.exe") { WorkingDirectory = Dir };
+			info.EnvironmentVariables["LD_PRELOAD"] = Path.Combine(Root, "stubs", "ad2usb-device", "ptyioctl.so");
+			m_program = Start(info, m_output);
+			return this;
+		}
+
+		public string Output { get { lock (m_output) return m_output.ToString(); } }
+		public string Device { get { lock (m_device) return m_device.ToString(); } }
+		public bool Exited { get { return m_program.HasExited; } }
+
+		public void AssertOutput(string text, int seconds = 30)
+		{
+			Assert.True(WaitUntil(() => Output.Contains(text), seconds), "no '" + text + "' in:\n" + Output + "\ndevice:\n" + Device);
+		}
+
+		public void AssertDevice(string text, int seconds = 15)
+		{
+			Assert.True(WaitUntil(() => Device.Contains(text), seconds), "device got no '" + text + "':\n" + Device + "\nprogram:\n" + Output);
+		}
+
+		/// <summary>Adds lines for the device stand-in to send.</summary>
+		public void Feed(params string[] lines)
+		{
+			File.AppendAllLines(Scenario, lines);
+		}
+
+		/// <summary>Runs xdotool (keys, clicks, window search) on the test's X display.</summary>
+		public string Xdo(string args)
+		{
+			var info = new ProcessStartInfo("xdotool", args) { UseShellExecute = false, RedirectStandardOutput = true };
+			using (Process p = Process.Start(info))
+			{
+				string result = p.StandardOutput.ReadToEnd();
+				p.WaitForExit();
+				return result.Trim();
+			}
+		}
+
+		/// <summary>Waits for a window of that title and returns its id.</summary>
+		public string Window(string title)
+		{
+			string id = null;
+			Assert.True(WaitUntil(() => (id = Xdo("search --onlyvisible --name \"^" + title + "\"").Split('\n').Last()).Length > 0, 15), "no window " + title);
+			Thread.Sleep(500);
+			return id;
+		}
+
+		/// <summary>Clicks at a point given relative to the window's top left corner.</summary>
+		public void Click(string window, int x, int y)
+		{
+			Xdo("mousemove --window " + window + " " + x + " " + y + " click 1");
+			Thread.Sleep(300);
+		}
+
+		/// <summary>Types keys into the window, which first gets the focus.</summary>
+		public void Keys(string window, string keys)
+		{
+			Xdo("windowfocus --sync " + window + " key --delay 100 " + keys);
+			Thread.Sleep(500);
+		}
+
+		public static bool WaitUntil(Func<bool> condition, int seconds)
+		{
+			DateTime end = DateTime.Now.AddSeconds(seconds);
+			while (!condition())
+			{
+				if (DateTime.Now > end)
+				{
+					return false;
+				}
+				Thread.Sleep(100);
+			}
+			return true;
+		}
+
+		public static int FreePort()
+		{
+			var listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+			listener.Stop();
+			return port;
+		}
+
+		static bool Connects(int port)
+		{
+			try
+			{
+				using (new TcpClient("127.0.0.1", port)) return true;
+			}
+			catch (SocketException)
+			{
+				return false;
+			}
+		}
+
+		public Process Start(string file, string args, StringBuilder output)
+		{
+			return Start(new ProcessStartInfo(file, args), output);
+		}
+
+		Process Start(ProcessStartInfo info, StringBuilder output)
+		{
+			info.UseShellExecute = false;
+			info.RedirectStandardOutput = true;
+			info.RedirectStandardError = true;
+			var p = new Process { StartInfo = info };
+			DataReceivedEventHandler read = (s, e) => { if (e.Data != null) lock (output) output.AppendLine(e.Data); };
+			p.OutputDataReceived += read;
+			p.ErrorDataReceived += read;
+			p.Start();
+			p.BeginOutputReadLine();
+			p.BeginErrorReadLine();
+			m_processes.Add(p);
+			return p;
+		}
+
+		public void Dispose()
+		{
+			foreach (Process p in m_processes)
+			{
+				try { if (!p.HasExited) p.Kill(); } catch (InvalidOperationException) { }
+			}
+			Thread.Sleep(300);
+			try { Directory.Delete(Dir, true); } catch (IOException) { }
+		}
+
+		static void Copy(string from, string to)
+		{
+			Directory.CreateDirectory(to);
+			foreach (string file in Directory.GetFiles(from))
+				File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
+			foreach (string dir in Directory.GetDirectories(from))
+				Copy(dir, Path.Combine(to, Path.GetFileName(dir)));
+		}
+
+		static string FindRoot()
+		{
+			string dir = AppDomain.CurrentDomain.BaseDirectory;
+			while (!File.Exists(Path.Combine(dir, "ad2usbgui.sln")))
+				dir = Path.GetDirectoryName(dir.TrimEnd('/'));
+			return dir;
+		}
+	}
+}
