@@ -24,6 +24,6 @@ namespace ad2usbgui
 		public bool PerimeterOnly;
 		public string Numeric;
 		public string Text;
-		public int Cursor;
+		public int Cursor = -1;
 	}
 }
