@@ -90,13 +90,7 @@ namespace ad2usbgui.tests
 		/// <summary>Runs xdotool (keys, clicks, window search) on the test's X display.</summary>
 		public string Xdo(string args)
 		{
-			var info = new ProcessStartInfo("xdotool", args) { UseShellExecute = false, RedirectStandardOutput = true };
-			using (Process p = Process.Start(info))
-			{
-				string result = p.StandardOutput.ReadToEnd();
-				p.WaitForExit();
-				return result.Trim();
-			}
+			return Run("xdotool", args);
 		}
 
 		/// <summary>Waits for a window of that title and returns its id.</summary>
@@ -120,6 +114,26 @@ namespace ad2usbgui.tests
 		{
 			Xdo("windowfocus --sync " + window + " key --delay 100 " + keys);
 			Thread.Sleep(500);
+		}
+
+		/// <summary>The share of the window's pixels that have exactly this colour ("#FF0000").</summary>
+		public double ColorShare(string window, string color)
+		{
+			string shot = Path.Combine(Dir, "shot.png");
+			Run("import", "-window " + window + " " + shot);
+			return double.Parse(Run("convert", shot + " -fill black +opaque \"" + color + "\" -fill white -opaque \"" + color + "\" -format %[fx:mean] info:"),
+				System.Globalization.CultureInfo.InvariantCulture);
+		}
+
+		static string Run(string file, string args)
+		{
+			var info = new ProcessStartInfo(file, args) { UseShellExecute = false, RedirectStandardOutput = true };
+			using (Process p = Process.Start(info))
+			{
+				string result = p.StandardOutput.ReadToEnd();
+				p.WaitForExit();
+				return result.Trim();
+			}
 		}
 
 		public static bool WaitUntil(Func<bool> condition, int seconds)

@@ -1488,9 +1488,9 @@ namespace ad2usbgui
 				// if name is filled in from the sensor list give it, otherwise use the serial number for name.
 				if(equipname.Length==0)
 				{
-					equipname=Buffer.Substring(5,7);
+					equipname=d.ToString();
 				}
-				string hexstatus=(Buffer.Substring(13,2));				
+				string hexstatus=(status>0 ? newstatus : 0).ToString("x");				
 				UInt32 s=~newstatus;
 				string hexorstatus=s.ToString("X");
 				hexorstatus=hexorstatus.Substring(hexorstatus.Length-2);
@@ -1583,9 +1583,9 @@ namespace ad2usbgui
 				// if name is filled in from the sensor list give it, otherwise use the serial number for name.
 				if(equipname.Length==0)
 				{
-					equipname=Buffer.Substring(5,7);
+					equipname=d.ToString();
 				}
-				string hexstatus=(Buffer.Substring(13,2));				
+				string hexstatus=(status>0 ? newstatus : 0).ToString("x");				
 				UInt32 s=~newstatus;
 				string hexorstatus=s.ToString("X");
 				hexorstatus=hexorstatus.Substring(hexorstatus.Length-2);
@@ -2045,10 +2045,15 @@ namespace ad2usbgui
 		/// </summary>
 		public void ReadConfig()
 		{			
+			qf.m_Config.m_log_file_name=Convert.ToString(ConfigurationSettings.AppSettings["log_file_name"]);
+			if(qf.m_Config.m_log_file_name==String.Empty)
+			{
+				qf.m_Config.m_log_file_name=String.Empty;
+			}
+			
 			try
 			{
-				// Opens the log with the file name held before this read. A name changed in the
-				// config only takes effect on the next call.
+				// Opens the log file the config names.
 				if(qf.m_Config.m_log_file_name.Length > 0)
 				{
 					if(!File.Exists(qf.m_Config.m_log_file_name))
@@ -2079,12 +2084,6 @@ namespace ad2usbgui
 			if(qf.m_Config.m_log_history_length==0)
 			{
 				qf.m_Config.m_log_history_length=500;   // 500 lines default
-			}
-			
-			qf.m_Config.m_log_file_name=Convert.ToString(ConfigurationSettings.AppSettings["log_file_name"]);
-			if(qf.m_Config.m_log_file_name==String.Empty)
-			{
-				qf.m_Config.m_log_file_name=String.Empty;
 			}
 			
 			qf.m_Config.m_keypad_address_mask=Convert.ToUInt32(ConfigurationSettings.AppSettings["keypad_address_mask"],16);
