@@ -47,7 +47,7 @@ namespace ad2usbgui.tests
 			{
 				run.AssertOutput("Found and saving Config String");
 				string window = run.Window("AD2USB Virtual Keypad");
-				run.Keys(window, "Right");
+				run.Send(window, "key Right");
 				double before = run.ColorShare(window, "#FF0000");
 				run.Feed("!RFX:0123456,80", "!RFX:0234567,80");
 				run.AssertOutput("!RFX:0234567,80");

@@ -62,6 +62,10 @@ namespace ad2usbgui.tests
 		public ProgramRun Start()
 		{
 			var info = new ProcessStartInfo("mono", "ad2usbgui.exe") { WorkingDirectory = Dir };
+			// a home of its own, whose file chooser opens in the program's folder
+			info.EnvironmentVariables["HOME"] = Dir;
+			Directory.CreateDirectory(Path.Combine(Dir, ".config", "gtk-2.0"));
+			File.WriteAllText(Path.Combine(Dir, ".config", "gtk-2.0", "gtkfilechooser.ini"), "[Filechooser Settings]\nStartupMode=cwd\n");
 			info.EnvironmentVariables["LD_PRELOAD"] = Path.Combine(Root, "stubs", "ad2usb-device", "ptyioctl.so");
 			m_program = Start(info, m_output);
 			return this;
@@ -109,11 +113,22 @@ namespace ad2usbgui.tests
 			Thread.Sleep(300);
 		}
 
-		/// <summary>Types keys into the window, which first gets the focus.</summary>
-		public void Keys(string window, string keys)
+		/// <summary>Gives the window the focus, then runs an xdotool action such as "key Return" or "type text".</summary>
+		public void Send(string window, string action)
 		{
-			Xdo("windowfocus --sync " + window + " key --delay 100 " + keys);
+			Xdo("windowfocus --sync " + window);
 			Thread.Sleep(500);
+			Xdo(action.StartsWith("type") ? "type --delay 50" + action.Substring(4) : action);
+			Thread.Sleep(1000);
+		}
+
+		/// <summary>Waits for a visible window of the program that is not one of these.</summary>
+		public string NewWindow(params string[] known)
+		{
+			string id = null;
+			Assert.True(WaitUntil(() => (id = Xdo("search --onlyvisible --pid " + m_program.Id).Split('\n').FirstOrDefault(w => w.Length > 0 && !known.Contains(w))) != null, 15), "no new window");
+			Thread.Sleep(500);
+			return id;
 		}
 
 		/// <summary>The share of the window's pixels that have exactly this colour ("#FF0000").</summary>
@@ -181,13 +196,12 @@ namespace ad2usbgui.tests
 			info.UseShellExecute = false;
 			info.RedirectStandardOutput = true;
 			info.RedirectStandardError = true;
-			var p = new Process { StartInfo = info };
-			DataReceivedEventHandler read = (s, e) => { if (e.Data != null) lock (output) output.AppendLine(e.Data); };
-			p.OutputDataReceived += read;
-			p.ErrorDataReceived += read;
-			p.Start();
-			p.BeginOutputReadLine();
-			p.BeginErrorReadLine();
+			var p = Process.Start(info);
+			// read as it comes, not by lines: keys reach the device with no line end
+			foreach (StreamReader reader in new[] { p.StandardOutput, p.StandardError })
+			{
+				new Thread(() => { int c; while ((c = reader.Read()) != -1) lock (output) output.Append((char)c); }) { IsBackground = true }.Start();
+			}
 			m_processes.Add(p);
 			return p;
 		}

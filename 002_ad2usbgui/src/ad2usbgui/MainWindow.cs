@@ -77,6 +77,19 @@ namespace ad2usbgui
 		private Gtk.Action asdfAction;
 		private Gtk.VPaned vpaned;
 		private Gtk.HBox hbox4;
+		private Gtk.Table tablekeypad;
+		private Gtk.Button button1;
+		private Gtk.Button button2;
+		private Gtk.Button button3;
+		private Gtk.Button button4;
+		private Gtk.Button button5;
+		private Gtk.Button button6;
+		private Gtk.Button button7;
+		private Gtk.Button button8;
+		private Gtk.Button button9;
+		private Gtk.Button buttonStar;
+		private Gtk.Button buttonZero;
+		private Gtk.Button buttonPound;
 		private Gtk.VBox vbox2;
 		private Gtk.HBox hbox5;
 		private Gtk.MenuBar menubar;
@@ -1905,6 +1918,7 @@ namespace ad2usbgui
 						foreach(string sss in m_szqueue_messages)
 						{
 							string sss2Fixed=sss + "\n";							
+							Console.Write(sss2Fixed);
 							addstringtotextlog(sss2Fixed);
 						}
 						m_szqueue_messages.Clear();						
@@ -2753,6 +2767,25 @@ namespace ad2usbgui
 			about.Run();
 		}
 
+		/// <summary>
+		/// Creates one keypad key and attaches it to its cell of tablekeypad.
+		/// </summary>
+		Gtk.Button AddKeypadButton(string name, string label, uint row, uint column)
+		{
+			Gtk.Button button = new Gtk.Button();
+			button.WidthRequest = 40;
+			button.CanFocus = true;
+			button.Name = name;
+			button.Label = label;
+			this.tablekeypad.Add(button);
+			Gtk.Table.TableChild child = ((Gtk.Table.TableChild)(this.tablekeypad[button]));
+			child.TopAttach = row;
+			child.BottomAttach = row + 1;
+			child.LeftAttach = column;
+			child.RightAttach = column + 1;
+			return button;
+		}
+
 		protected virtual void Build()
 		{
 			Stetic.Gui.Initialize(this);
@@ -2877,6 +2910,26 @@ namespace ad2usbgui
 			this.hbox4.Add(this.vbox2);
 			Gtk.Box.BoxChild w11 = ((Gtk.Box.BoxChild)(this.hbox4[this.vbox2]));
 			w11.Position = 0;
+			// Container child hbox4
+			this.tablekeypad = new Gtk.Table(((uint)(4)), ((uint)(3)), true);
+			this.tablekeypad.Name = "tablekeypad";
+			this.button1 = this.AddKeypadButton("button1", "1", 0, 0);
+			this.button2 = this.AddKeypadButton("button2", "2", 0, 1);
+			this.button3 = this.AddKeypadButton("button3", "3", 0, 2);
+			this.button4 = this.AddKeypadButton("button4", "4", 1, 0);
+			this.button5 = this.AddKeypadButton("button5", "5", 1, 1);
+			this.button6 = this.AddKeypadButton("button6", "6", 1, 2);
+			this.button7 = this.AddKeypadButton("button7", "7", 2, 0);
+			this.button8 = this.AddKeypadButton("button8", "8", 2, 1);
+			this.button9 = this.AddKeypadButton("button9", "9", 2, 2);
+			this.buttonStar = this.AddKeypadButton("buttonStar", "*", 3, 0);
+			this.buttonZero = this.AddKeypadButton("buttonZero", "0", 3, 1);
+			this.buttonPound = this.AddKeypadButton("buttonPound", "#", 3, 2);
+			this.hbox4.Add(this.tablekeypad);
+			Gtk.Box.BoxChild wk = ((Gtk.Box.BoxChild)(this.hbox4[this.tablekeypad]));
+			wk.Position = 1;
+			wk.Expand = false;
+			wk.Fill = false;
 			this.vpaned.Add(this.hbox4);
 			Gtk.Paned.PanedChild w12 = ((Gtk.Paned.PanedChild)(this.vpaned[this.hbox4]));
 			w12.Resize = false;
@@ -3061,6 +3114,18 @@ namespace ad2usbgui
 			this.preferencesAction.Activated += new System.EventHandler(this.OnConfigureActionActivated);
 			this.buttonReset.Clicked += new System.EventHandler(this.OnButtonResetClicked);
 			this.buttonCustom.Clicked += new System.EventHandler(this.OnButtonCustomClicked);
+			this.button1.Clicked += new System.EventHandler(this.OnButton1Clicked);
+			this.button2.Clicked += new System.EventHandler(this.OnButton2Clicked);
+			this.button3.Clicked += new System.EventHandler(this.OnButton3Clicked);
+			this.button4.Clicked += new System.EventHandler(this.OnButton4Clicked);
+			this.button5.Clicked += new System.EventHandler(this.OnButton5Clicked);
+			this.button6.Clicked += new System.EventHandler(this.OnButton6Clicked);
+			this.button7.Clicked += new System.EventHandler(this.OnButton7Clicked);
+			this.button8.Clicked += new System.EventHandler(this.OnButton8Clicked);
+			this.button9.Clicked += new System.EventHandler(this.OnButton9Clicked);
+			this.buttonStar.Clicked += new System.EventHandler(this.OnButtonStarClicked);
+			this.buttonZero.Clicked += new System.EventHandler(this.OnButtonZeroClicked);
+			this.buttonPound.Clicked += new System.EventHandler(this.OnButtonPoundClicked);
 			this.floorplandrawingarea.ExposeEvent += new Gtk.ExposeEventHandler(this.OnFloorplandrawingareaExposeEvent);
 		}
 	}
