@@ -131,6 +131,18 @@ namespace ad2usbgui.tests
 			return id;
 		}
 
+		/// <summary>Asks the window to close, as a window manager's close button does (WM_DELETE_WINDOW).</summary>
+		public void Close(string window)
+		{
+			Run("/usr/bin/python3", "-c \"import sys; from Xlib import display, X, protocol; d = display.Display(); w = d.create_resource_object('window', " + window +
+				"); w.send_event(protocol.event.ClientMessage(window=w, client_type=d.intern_atom('WM_PROTOCOLS'), data=(32, [d.intern_atom('WM_DELETE_WINDOW'), X.CurrentTime, 0, 0, 0]))); d.flush()\"");
+		}
+
+		public bool Shown(string title)
+		{
+			return Xdo("search --onlyvisible --name \"^" + title + "\"").Length > 0;
+		}
+
 		/// <summary>The share of the window's pixels that have exactly this colour ("#FF0000").</summary>
 		public double ColorShare(string window, string color)
 		{

@@ -351,7 +351,7 @@ namespace ad2usbgui {
                 myqf.UpdateConfigKey("SocketClient_port", Convert.ToString(myqf.m_Config.m_SocketClient_port));
                 // Pushes the new endpoint to the live socket client, not only to the stored
                 // config.
-                myqf.m_socketclient.sethostport(myqf.m_Config.m_SocketClient_host, myqf.m_Config.m_SocketClient_port);
+                myqf.m_socketclient?.sethostport(myqf.m_Config.m_SocketClient_host, myqf.m_Config.m_SocketClient_port);
                 
                 myqf.m_Config.m_SocketClient_secure = SocketClientSecure.Active;
                 if (SocketClientSecure.Active == true)
