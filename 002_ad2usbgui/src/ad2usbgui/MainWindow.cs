@@ -517,7 +517,7 @@ namespace ad2usbgui
 				mylcd.Colors(qf.m_Config.m_szBGColor,qf.m_Config.m_szCBGColor,qf.m_Config.m_szCFGColor);
 				
 				Color bg=new Color();
-				Gdk.Color.Parse(qf.m_Config.m_szBGColor,ref bg);
+				Gdk.Color.Parse("#"+qf.m_Config.m_szBGColor.Substring(2),ref bg);
 				lcd_left_da.ModifyBg(StateType.Normal,bg);
 				lcd_right_da.ModifyBg(StateType.Normal,bg);
 				
