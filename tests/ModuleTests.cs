@@ -52,5 +52,22 @@ namespace ad2usbgui.tests
 				}
 			}
 		}
+
+		[Fact]
+		public void MyStuffSendsNoLoginToAMailServerWithoutTls()
+		{
+			using (var run = new ProgramRun("socket", null, Keypad(1, 8)))
+			{
+				var mail = new StringBuilder();
+				int port = ProgramRun.FreePort();
+				run.Start("/usr/bin/python3", "-u -m aiosmtpd -n -l 127.0.0.1:" + port + " -c aiosmtpd.handlers.Debugging", mail);
+				string config = Path.Combine(run.Dir, "modules", "mystuff.config");
+				File.WriteAllText(config, File.ReadAllText(config).Replace("<mail_port>8025<", "<mail_port>" + port + "<")
+					.Replace("<mail_user></mail_user>", "<mail_user>alice</mail_user>").Replace("<mail_pass></mail_pass>", "<mail_pass>secret</mail_pass>"));
+				run.Start();
+				run.AssertOutput("!MS> Error sending alert");
+				Assert.DoesNotContain("Subject:", mail.ToString());
+			}
+		}
 	}
 }

@@ -70,12 +70,11 @@ namespace ad2usbgui.dynamic.modules
 		public static Configuration Deserialize(String file)
 		{
 			XmlSerializer serializer = new XmlSerializer(typeof(Configuration));
-			StreamReader reader = File.OpenText(file);
+			using StreamReader reader = File.OpenText(file);
 			XmlReaderSettings settings = new XmlReaderSettings();
 			settings.DtdProcessing = DtdProcessing.Prohibit;
 			settings.XmlResolver = null;
-			XmlReader xmlReader = XmlReader.Create(reader, settings);
-			// If Deserialize throws, the reader is never closed.
+			using XmlReader xmlReader = XmlReader.Create(reader, settings);
 			Configuration myconfig = (Configuration)serializer.Deserialize(xmlReader);
 			reader.Close();
 			return myconfig;

@@ -291,7 +291,7 @@ namespace ad2usbgui.dynamic.modules
 			// notify me if the alarm system has an event using regular email
 			try
 			{
-				MailMessage mail = new MailMessage();
+				using MailMessage mail = new MailMessage();
 				mail.To.Add(myConfig.mail_to);
 				MailAddress messageis = new MailAddress(myConfig.mail_from);
 				mail.From = messageis;
@@ -300,9 +300,11 @@ namespace ad2usbgui.dynamic.modules
 
 				// A new client is built for every alert, and each send runs synchronously on the
 				// calling event.
-				SmtpClient client = new SmtpClient(myConfig.mail_host, Convert.ToInt32(myConfig.mail_port));
+				using SmtpClient client = new SmtpClient(myConfig.mail_host, Convert.ToInt32(myConfig.mail_port));
 				NetworkCredential cred = new NetworkCredential(myConfig.mail_user, myConfig.mail_pass);
 				client.Credentials = cred;
+				// a configured login only goes out over STARTTLS
+				client.EnableSsl = !String.IsNullOrEmpty(myConfig.mail_user);
 				QuantumFoam.InsertTextView("!MS> sending alert: " + mail.Subject, false, true);
 				client.Send(mail);
 			}
