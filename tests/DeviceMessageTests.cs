@@ -56,6 +56,26 @@ namespace ad2usbgui.tests
 		}
 
 		[Fact]
+		public void NoFloorplanImageLeavesTheProgramRunning()
+		{
+			var settings = new Dictionary<string, string> { { "floorplan_image", "" } };
+			using (var run = new ProgramRun(null, settings).Start())
+			{
+				run.AssertOutput("Waiting for communication to AD2USB to open");
+			}
+		}
+
+		[Fact]
+		public void LogShowsDeviceTextWithBraces()
+		{
+			using (var run = new ProgramRun("socket", null, "Zone {5} open", LinkTests.Disarmed).Start())
+			{
+				run.AssertOutput("Zone {5} open");
+				run.AssertOutput(LinkTests.Disarmed);
+			}
+		}
+
+		[Fact]
 		public void LogFileGetsEachLineWithItsTime()
 		{
 			var settings = new Dictionary<string, string> { { "log_file_name", "ad2usb.log" } };

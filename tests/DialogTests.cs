@@ -109,8 +109,12 @@ namespace ad2usbgui.tests
 				string configure = OpenConfigure(run, window);
 				run.Click(configure, Tabs, SetupTab);
 				run.Click(configure, 534, 266); // relay module #01
+				run.Click(configure, 320, 542); // Config Bits, past its four hex digits
+				run.Send(configure, "key ctrl+a");
+				run.Send(configure, "type 70000");
+				run.Send(configure, "key Tab");
 				run.Click(configure, 340, 569); // Upload
-				run.AssertOutput("!CONFIG>ADDRESS=18&CONFIGBITS=FF00&LRR=N&EXP=NNNNN&REL=YNNN&MASK=FFFFFFFF&DEDUPLICATE=N");
+				run.AssertOutput("!CONFIG>ADDRESS=18&CONFIGBITS=FFFF&LRR=N&EXP=NNNNN&REL=YNNN&MASK=FFFFFFFF&DEDUPLICATE=N");
 				run.Click(configure, 340, 64); // Read
 				run.AssertOutput("!Reading configuration");
 				run.AssertOutput("!>Enable relay module #01(Y)");

@@ -241,10 +241,8 @@ namespace ad2usbgui {
             if( myqf.m_Config.m_SocketServer_host.Length > 0 )
             {
                 
-                // A match at position 0 also appends the host. The lookup below still returns the
-                // first match, so the selection stays correct.
                 int foundin = existsincombo(SocketServerHost, myqf.m_Config.m_SocketServer_host);
-                if (foundin <= 0)
+                if (foundin < 0)
                 {
                     SocketServerHost.AppendText(myqf.m_Config.m_SocketServer_host);
                 }
@@ -559,8 +557,7 @@ namespace ad2usbgui {
             sConfigLine += PARM_DELIMITER;
 
             UInt32 mask = Convert.ToUInt32(AD2USBFilterMask.Value);
-            // The ConfigBits spin allows values up to 4294967295, but Convert.ToUInt16 throws
-            // OverflowException above 65535.
+            // The ConfigBits spin stops at 65535, the four hex digits the device takes.
             UInt16 configbits = Convert.ToUInt16(ConfigBits.Value);
 
             // "X8" always gives eight upper-case hex digits. For example, 0xFF80 becomes
@@ -1386,7 +1383,7 @@ namespace ad2usbgui {
             hbox8 = CreateHBox("hbox8");
             label40 = CreateLabel("label40", Mono.Unix.Catalog.GetString("AD2USB Config Bits"), 187, 1f);
             PackInBox(hbox8, label40, 0, false, false);
-            ConfigBits = CreateSpinButton("ConfigBits", 4294967295d, 10, "AD2USB Custom Config Bits");
+            ConfigBits = CreateSpinButton("ConfigBits", 65535, 10, "AD2USB Custom Config Bits");
             PackInBox(hbox8, ConfigBits, 1, false, false);
             hbox9 = CreateHBox("hbox9");
             PackInBox(hbox8, hbox9, 2, true, true);

@@ -871,7 +871,7 @@ namespace ad2usbgui
 			}
 			// Set every 100 ms by floorplantimer, so the floorplan animation steps at most once
 			// per tick.
-			if(qf.m_redraw)
+			if(qf.m_redraw && qf.m_floorplanpixbuf!=null)
 			{
 				// update floorplan only when needed
 				updatefloorplangraphic();
@@ -1665,7 +1665,7 @@ namespace ad2usbgui
 		                    case "!EXP:":
 		                        qf.ProcessEXPMessage(qf.m_Buffer,"EXP");
 		                        break;
-		                    case "!RLL:":
+		                    case "!LRR:":
 		                        qf.ProcessLRRMessage(qf.m_Buffer,"LRR");
 		                        break;
 		                    case "!KPE:":
@@ -1891,7 +1891,7 @@ namespace ad2usbgui
 				object thread_lock=qf.m_thread_lock;
 				lock(thread_lock)
 				{
-					string strTextFixed=String.Format(strText);
+					string strTextFixed=strText;
 					if(bNewLine)
 					{
 						strTextFixed+="\n";

@@ -42,9 +42,7 @@ namespace ad2usbgui
     {
       get
       {
-        // m_Template is never set by the constructor, so reading Template before assigning it
-        // throws on the null field.
-        if (m_Template.Length == 0)
+        if (String.IsNullOrEmpty(m_Template))
         {
           return "std";
         }
@@ -149,8 +147,7 @@ namespace ad2usbgui
       set { m_restore_color = value; }
     }
     /// <summary>
-    /// Reads back the seconds component of the time left, not total seconds. With 90 s left this
-    /// gives 30, and once the window has passed it is zero or negative.
+    /// Reads back the whole seconds left. Once the window has passed it is zero or negative.
     /// </summary>
     public int AlertDuration
     {
@@ -158,7 +155,7 @@ namespace ad2usbgui
       {
         TimeSpan ts;
         ts = m_alert_till - DateTime.Now;
-        return ts.Seconds;
+        return (int)ts.TotalSeconds;
       }
       set
       {

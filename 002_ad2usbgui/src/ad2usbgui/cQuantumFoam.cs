@@ -26,10 +26,7 @@ namespace ad2usbgui
     public Sensor m_Sensors;
     public Notebook m_notebook;
     public TreeView m_RFTreeView;
-    /// <summary>
-    /// "hh" is the 12-hour clock with no AM/PM marker, so 01:00 and 13:00 print the same.
-    /// </summary>
-    public string rftab_date_format = "yy/MM/dd hh:mm:ss";
+    public string rftab_date_format = "yy/MM/dd HH:mm:ss";
     public Assembly m_exe;
     public Message m_Message = new Message();
     public bool m_Buffer_Ready;
