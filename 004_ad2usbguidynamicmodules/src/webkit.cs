@@ -37,7 +37,7 @@ namespace ad2usbgui.dynamic.modules
 		        System.Xml.Serialization.XmlSerializer s = new System.Xml.Serialization.XmlSerializer(typeof(Configuration));
 		        // File.OpenText throws if the settings file is missing, which stops init before
 		        // the tab is added.
-		        StreamReader r = File.OpenText(file);
+		        using StreamReader r = File.OpenText(file);
 		        Configuration c = (Configuration)s.Deserialize(r);
 		        r.Close();
 		        return c;
@@ -102,7 +102,7 @@ namespace ad2usbgui.dynamic.modules
 			System.DateTime my_Time;
 			my_Time = System.DateTime.Now;
 			
-			if ((my_Time - m_LastTime).Seconds > 10) 
+			if ((my_Time - m_LastTime).TotalSeconds > 10) 
 			{
 
 				// The timestamp is refreshed only once the gap passes the threshold.
