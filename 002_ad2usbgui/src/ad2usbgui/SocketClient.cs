@@ -88,9 +88,9 @@ namespace ad2usbgui
 			try
 			{
 				int available = m_client.Available;
-				if (available == 0 && m_client.Client.Poll(0, SelectMode.SelectRead))
+				if (available == 0 && m_client.Client.Poll(0, SelectMode.SelectRead) && m_client.Available == 0)
 				{
-					// Readable with nothing to read: the server has closed.
+					// Readable with nothing to read, asked after the poll: the server has closed.
 					Close();
 					return;
 				}

@@ -64,9 +64,9 @@ namespace ad2usbgui
 						int count = m_streams[client].Read(data, 0, data.Length);
 						m_window.SendKeys(Encoding.ASCII.GetString(data, 0, count));
 					}
-					else if (client.Client.Poll(0, SelectMode.SelectRead))
+					else if (client.Client.Poll(0, SelectMode.SelectRead) && client.Available == 0)
 					{
-						// Readable with nothing to read: the client has closed.
+						// Readable with nothing to read, asked after the poll: the client has closed.
 						Drop(client);
 					}
 				}
