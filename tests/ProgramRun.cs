@@ -31,7 +31,7 @@ namespace ad2usbgui.tests
 		/// <param name="link">"serial", "socket" or null for no device.</param>
 		public ProgramRun(string link = null, IDictionary<string, string> settings = null, params string[] scenario)
 		{
-			Copy(Path.Combine(Root, "002_ad2usbgui", "bin"), Dir);
+			Copy(Path.Combine(Root, "ad2usbgui", "bin"), Dir);
 			Scenario = Path.Combine(Dir, "scenario.txt");
 			File.WriteAllLines(Scenario, scenario);
 			var keys = new Dictionary<string, string> { { "CommPort", "false" } };
