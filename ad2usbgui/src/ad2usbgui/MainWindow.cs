@@ -415,29 +415,29 @@ namespace ad2usbgui
 
 				UpdateDisplay();
 				
-				string path=System.IO.Path.Combine(System.IO.Path.GetDirectoryName(qf.m_exe.Location), "serverCert.p12");
-				string path2=System.IO.Path.Combine(System.IO.Path.GetDirectoryName(qf.m_exe.Location), "clientCert.p12");
-				System.Security.Cryptography.X509Certificates.X509Certificate2 cert=null;				
-				System.Security.Cryptography.X509Certificates.X509Certificate2 cert2=null;				
+				string servercertpath=System.IO.Path.Combine(System.IO.Path.GetDirectoryName(qf.m_exe.Location), "serverCert.p12");
+				string clientcertpath=System.IO.Path.Combine(System.IO.Path.GetDirectoryName(qf.m_exe.Location), "clientCert.p12");
+				System.Security.Cryptography.X509Certificates.X509Certificate2 servercert=null;				
+				System.Security.Cryptography.X509Certificates.X509Certificate2 clientcert=null;				
 				// Server and client are exclusive: when the socket server is enabled, the client
-				// setting is ignored. A certificate that fails to load leaves cert null, and the
+				// setting is ignored. A certificate that fails to load leaves it null, and the
 				// server or client is still created with it.
 				if(qf.m_Config.m_SocketServerEnabled)
 				{				
 					try
 					{
-						Console.WriteLine("Loading Server Cert From: {0}",path);
-						cert = new System.Security.Cryptography.X509Certificates.X509Certificate2(path, string.Empty);
+						Console.WriteLine("Loading Server Cert From: {0}",servercertpath);
+						servercert = new System.Security.Cryptography.X509Certificates.X509Certificate2(servercertpath, string.Empty);
 					}
 					catch(Exception e)
 					{						
-						string msg="Error loading server cert : " + path;
+						string msg="Error loading server cert : " + servercertpath;
 						HandleException(msg,e);
 					}
 					
 					try
 					{
-						qf.m_socketserver=new TcpServer(this,qf.m_Config.m_SocketServer_host, qf.m_Config.m_SocketServer_port,cert,qf.m_Config.m_SocketServer_secure);						
+						qf.m_socketserver=new TcpServer(this,qf.m_Config.m_SocketServer_host, qf.m_Config.m_SocketServer_port,servercert,qf.m_Config.m_SocketServer_secure);						
 						qf.m_socketserver.StartListening();
 					}
 					catch(Exception e)
@@ -450,17 +450,17 @@ namespace ad2usbgui
 				{
 					try
 					{ 
-						cert2 = new System.Security.Cryptography.X509Certificates.X509Certificate2(path2, string.Empty);
+						clientcert = new System.Security.Cryptography.X509Certificates.X509Certificate2(clientcertpath, string.Empty);
 					}
 					catch(Exception e)
 					{
-						string msg="Error loading client cert : " + path2;
+						string msg="Error loading client cert : " + clientcertpath;
 						HandleException(msg,e);						
 					}
 						
 					try
 					{
-						qf.m_socketclient=new SocketClient(this,qf.m_Config.m_SocketClient_host, qf.m_Config.m_SocketClient_port,cert2,qf.m_Config.m_SocketClient_secure);
+						qf.m_socketclient=new SocketClient(this,qf.m_Config.m_SocketClient_host, qf.m_Config.m_SocketClient_port,clientcert,qf.m_Config.m_SocketClient_secure);
 						qf.m_socketclient.connect();
 					}
 					catch(Exception e)
@@ -1036,7 +1036,7 @@ namespace ad2usbgui
 			
 			// The socket client is read only when no serial port is open, so a local port takes
 			// priority.
-			if(!success && qf.m_socketclient!=null && qf.m_socketclient.DateReady())
+			if(!success && qf.m_socketclient!=null && qf.m_socketclient.DataReady())
 			{
 				b = qf.m_socketclient.GetData();
 			}
@@ -2428,9 +2428,9 @@ namespace ad2usbgui
 			scalex=(double)currwidth / (double) origwidth;
 			scaley=(double)currheight / (double) origheight;
 			
-			int cmd;
+			int height;
 			bool redraw=false;
-			int n;
+			int width;
 			for(int i=0;i < qf.m_floorplansensors.Count;i++)
 			{
 				Sensor s=qf.m_floorplansensors[i];
@@ -2457,11 +2457,11 @@ namespace ad2usbgui
 							s.Active=false;
 						}
 					}
-		            n =(int) (50 * scalex);
-		            cmd =(int) (50 * scaley);
+		            width =(int) (50 * scalex);
+		            height =(int) (50 * scaley);
 		            // A square that holds the largest ring. At scale 1 this is 60, so a 120x120
 		            // area around the centre is redrawn.
-		            int size=Math.Max(n , cmd) + 10;
+		            int size=Math.Max(width , height) + 10;
 		            int x = (int)((double)s.Coords[0] * scalex);
 		            int y2 = (int)((double)s.Coords[1] * scaley);
 	                if(duration > 0 | redraw | s.RADIUS > 0)
@@ -2475,11 +2475,11 @@ namespace ad2usbgui
 				{
 					// 94 by 9 pixels covers the row of 8-pixel squares the expose handler draws 11
 					// pixels apart.
-					n=94;
-					cmd=9;
+					width=94;
+					height=9;
 					int x = (int)((double)s.Coords[0] * scalex);
 					int y2 = (int)((double)s.Coords[1] * scaley);
-					floorplandrawingarea.QueueDrawArea(x,y2,n,cmd);
+					floorplandrawingarea.QueueDrawArea(x,y2,width,height);
 		            qf.m_floorplansensors[i]=s;
 				}
 				
@@ -2724,12 +2724,12 @@ namespace ad2usbgui
 			if(!found)
 			{
 				XmlElement elem=myDoc.CreateElement("add");
-				XmlAttribute sotr= myDoc.CreateAttribute("key");
-				XmlAttribute volt=myDoc.CreateAttribute("value");
-				sotr.Value=strKey;
-				volt.Value=newValue;
-				elem.Attributes.Append(sotr);
-				elem.Attributes.Append(volt);
+				XmlAttribute keyattribute= myDoc.CreateAttribute("key");
+				XmlAttribute valueattribute=myDoc.CreateAttribute("value");
+				keyattribute.Value=strKey;
+				valueattribute.Value=newValue;
+				elem.Attributes.Append(keyattribute);
+				elem.Attributes.Append(valueattribute);
 				myDoc.DocumentElement.AppendChild(elem);
 			}
 

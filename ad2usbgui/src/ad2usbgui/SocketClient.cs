@@ -110,7 +110,7 @@ namespace ad2usbgui
 			}
 		}
 
-		public bool DateReady()
+		public bool DataReady()
 		{
 			return m_received.Count > 0;
 		}

@@ -55,7 +55,7 @@ namespace ad2usbgui
 	public delegate void ReadConfigDelegate();
 	public delegate Pixbuf GetImageFromCacheDeligate(string ImageFile, string DefaultImage);
 	public delegate void MessageReceivedHandler(string message);
-	public delegate void MessageAlphaParsedHandler(Message m_Message);
+	public delegate void MessageAlphaParsedHandler(Message message);
 	public delegate int IdleLoopHandler();
 	public delegate void OnDestroyHandler();
 	public delegate void ItemsListChangedHandler(TreeIter iter);

@@ -83,13 +83,10 @@ namespace ad2usbgui
         MessageReceived(message);
     }
 
-    /// <summary>
-    /// The parameter hides the m_Message field; the argument is what gets passed on, not the field.
-    /// </summary>
-    public void ProcessOnAlphaMessageParsed(Message m_Message)
+    public void ProcessOnAlphaMessageParsed(Message message)
     {
       if (AlphaMessageParsed != null)
-        AlphaMessageParsed(m_Message);
+        AlphaMessageParsed(message);
     }
 
     public void ProcessIdleLoop()

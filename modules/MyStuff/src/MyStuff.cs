@@ -91,9 +91,9 @@ namespace ad2usbgui.dynamic.modules
 			// do whatever you need to execute prior to the module shutting down
 		}
 
-		public void myAlphaMessageParsed(Message m_Message)
+		public void myAlphaMessageParsed(Message message)
 		{
-			// m_Message.Armed_Away and Armed_Home is a status bit that ONLY occurs if the 
+			// message.Armed_Away and Armed_Home is a status bit that ONLY occurs if the 
 			// panel is armed, it won't  trigger otherwise. Since AD2 messages will tell you 
 			// AFTER you arm/disarm what the status is and not exactly when it is arm/disarmed. 
 			// When the panel actually changes the bits that let us know if it's armed or 
@@ -102,7 +102,7 @@ namespace ad2usbgui.dynamic.modules
 			// for the ad2 to know what happened. 
 			if (m_last_armed_state == 0)
 			{
-				if (m_Message.Armed_Away || m_Message.Armed_Home)
+				if (message.Armed_Away || message.Armed_Home)
 				{
 					m_last_armed_state = 1;
 					SendAlert("System Armed", "The alarm system was just armed");
@@ -113,7 +113,7 @@ namespace ad2usbgui.dynamic.modules
 			// when armed, so this cannot immediately undo it.
 			if (m_last_armed_state == 1)
 			{
-				if (!m_Message.Armed_Away && !m_Message.Armed_Home)
+				if (!message.Armed_Away && !message.Armed_Home)
 				{
 					m_last_armed_state = 0;
 					SendAlert("System Disarmed", "The alarm was just disarmed");
@@ -121,38 +121,38 @@ namespace ad2usbgui.dynamic.modules
 			}
 
 			// we use the alarm bell to trigger an alert here, but you could also log into a database or a view log or whatever
-			if (m_last_alarm_state == 0 && m_Message.AlarmBell == true)
+			if (m_last_alarm_state == 0 && message.AlarmBell == true)
 			{
 				m_last_alarm_state = 1;
 				SendAlert("System ALARM", "An alarm is active");
 			}
 
 			// upon restore we notify (but its not as important to be notified about this one)
-			if (m_last_alarm_state == 1 && m_Message.AlarmBell == false)
+			if (m_last_alarm_state == 1 && message.AlarmBell == false)
 			{
 				m_last_alarm_state = 0;
 				SendAlert("System Restored", "The alarm is now restored");
 			}
 
-			if (m_last_alarm_sticky_bit == 0 && m_Message.AlarmEventOccured == true)
+			if (m_last_alarm_sticky_bit == 0 && message.AlarmEventOccured == true)
 			{
 				m_last_alarm_sticky_bit = 1;
 				SendAlert("System Stickbit Set", "The alarm sticky bit was set");
 			}
 
-			if (m_last_alarm_sticky_bit == 1 && m_Message.AlarmEventOccured == false)
+			if (m_last_alarm_sticky_bit == 1 && message.AlarmEventOccured == false)
 			{
 				m_last_alarm_sticky_bit = 0;
 				SendAlert("System Stickbit Cleared", "The alarm sticky bit was cleared");
 			}
 
-			if (m_last_fire_state == 0 && m_Message.FireAlarm == true)
+			if (m_last_fire_state == 0 && message.FireAlarm == true)
 			{
 				m_last_fire_state = 1;
 				SendAlert("System Fire Active", "A fire alarm is now active");
 			}
 
-			if (m_last_fire_state == 1 && m_Message.FireAlarm == false)
+			if (m_last_fire_state == 1 && message.FireAlarm == false)
 			{
 				m_last_fire_state = 0;
 				SendAlert("System Fire Restored", "The fire alarm is now restored");
@@ -165,7 +165,7 @@ namespace ad2usbgui.dynamic.modules
 				// this is set on start so we don't falsely trigger saying its a "change" in
 				// arm state when its not, we need to record the armed state
 				String Armed = "DISARMED";
-				if (m_Message.Armed_Away || m_Message.Armed_Home)
+				if (message.Armed_Away || message.Armed_Home)
 				{
 					m_last_armed_state = 1;
 					Armed = "ARMED";
@@ -173,20 +173,20 @@ namespace ad2usbgui.dynamic.modules
 				else
 				{
 					m_last_armed_state = 0;
-					if (m_Message.Ready)
+					if (message.Ready)
 						Armed += " READY";
 					else
 						Armed += " NOTREADY";
 				}
 
 				// convert the fault bits to strings
-				String alarm_bell = (m_Message.AlarmBell == false) ? "CLEAR" : "ACTIVE";
-				String alarm_bit = (m_Message.AlarmEventOccured == false) ? "CLEAR" : "ACTIVE";
-				String fire = (m_Message.FireAlarm == false) ? "CLEAR" : "ACTIVE";
+				String alarm_bell = (message.AlarmBell == false) ? "CLEAR" : "ACTIVE";
+				String alarm_bit = (message.AlarmEventOccured == false) ? "CLEAR" : "ACTIVE";
+				String fire = (message.FireAlarm == false) ? "CLEAR" : "ACTIVE";
 
 				// use the above strings to build the boot message
 				String boot_message = "";
-				if (m_Message.AlarmBell)
+				if (message.AlarmBell)
 				{
 					m_last_alarm_state = 1;
 					boot_message += " ALARM: " + alarm_bell;
@@ -196,7 +196,7 @@ namespace ad2usbgui.dynamic.modules
 					m_last_alarm_state = 0;
 				}
 
-				if (m_Message.AlarmEventOccured)
+				if (message.AlarmEventOccured)
 				{
 					m_last_alarm_sticky_bit = 1;
 					boot_message += " ALARM STICKY BIT: " + alarm_bit;
@@ -206,7 +206,7 @@ namespace ad2usbgui.dynamic.modules
 					m_last_alarm_sticky_bit = 0;
 				}
 
-				if (m_Message.FireAlarm)
+				if (message.FireAlarm)
 				{
 					m_last_fire_state = 1;
 					boot_message += " FIRE ALARM: " + fire;
