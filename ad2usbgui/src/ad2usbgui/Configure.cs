@@ -409,8 +409,8 @@ namespace ad2usbgui {
                 myqf.m_Config.m_log_history_length = Convert.ToUInt16(LogHistoryLength.Value);
                 myqf.UpdateConfigKey("log_history_length", Convert.ToString(LogHistoryLength.Value));
 
-                myqf.m_Config.m_log_file_name = Convert.ToString(LogFileName.Text);
-                myqf.UpdateConfigKey("log_file_name", Convert.ToString(LogFileName.Text));
+                myqf.m_Config.m_log_file_name = LogFileName.Text;
+                myqf.UpdateConfigKey("log_file_name", LogFileName.Text);
 
                 myqf.m_Config.m_DefaultWidth = Convert.ToInt16(DefaultWindowWidth.Value);
                 myqf.UpdateConfigKey("DefaultWidth", Convert.ToString(DefaultWindowWidth.Value));
@@ -468,7 +468,7 @@ namespace ad2usbgui {
 
             MessageDialog md = new MessageDialog (this, DialogFlags.DestroyWithParent,
                     MessageType.Warning, ButtonsType.Ok, message);
-            int result = md.Run ();
+            md.Run ();
             md.Destroy();
         }
 
@@ -594,8 +594,8 @@ namespace ad2usbgui {
                 longrangeradio.Active = (nvc["LRR"].Substring(0, 1) == "Y") ? true : false;
                 Deduplicate.Active = (nvc["DEDUPLICATE"].Substring(0, 1) == "Y") ? true : false;
                 // CONFIGBITS and MASK come back as hex, the same way BuildConfigLine writes them.
-                ConfigBits.Value = Convert.ToUInt16(Convert.ToUInt16(nvc["CONFIGBITS"], 16));
-                AD2USBFilterMask.Value = Convert.ToUInt32(Convert.ToUInt32(nvc["MASK"], 16));
+                ConfigBits.Value = Convert.ToUInt16(nvc["CONFIGBITS"], 16);
+                AD2USBFilterMask.Value = Convert.ToUInt32(nvc["MASK"], 16);
                 // EXP and REL are applied only at their exact lengths of 5 and 4. Any other length
                 // leaves the current checkboxes unchanged.
                 if (nvc["EXP"].Length == 5)
@@ -1027,7 +1027,6 @@ namespace ad2usbgui {
         /// </summary>
         protected virtual void OnUploadad2usbbuttonClicked(object sender, System.EventArgs e)
         {
-            BuildConfigLine();
             m_SavingAD2USBConfig = true;
             // The upload is the "C" command followed by the config line, which keeps the same
             // format as the read request sent in the constructor.

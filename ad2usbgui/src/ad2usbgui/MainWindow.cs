@@ -132,17 +132,16 @@ namespace ad2usbgui
 			AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(CurrentDomain_UnhandledException);
 			Build();
 
-			Gtk.UIManager uimanager=UIManager;
 			// On the Mac the System menu items move into the application menu and the in-window
 			// menubar is hidden. The widget paths must match the UI string built in Build.
 			if(PlatformSupport.Platform==PlatformType.Mac)
 			{
 				// move the menu items into the mac application menu
 				IgeMacMenu.GlobalKeyHandlerEnabled=true;
-				IgeMacMenu.QuitMenuItem=uimanager.GetWidget("/menubar/SystemAction/ExitAction") as Gtk.MenuItem;
-				Gtk.MenuItem aboutitem=uimanager.GetWidget("/menubar/SystemAction/infoAction") as Gtk.MenuItem;
-				Gtk.MenuItem preferencesitem=uimanager.GetWidget("/menubar/SystemAction/preferencesAction") as Gtk.MenuItem;
-				Gtk.MenuItem uploaditem=uimanager.GetWidget("/menubar/SystemAction/harddiskAction") as Gtk.MenuItem;
+				IgeMacMenu.QuitMenuItem=UIManager.GetWidget("/menubar/SystemAction/ExitAction") as Gtk.MenuItem;
+				Gtk.MenuItem aboutitem=UIManager.GetWidget("/menubar/SystemAction/infoAction") as Gtk.MenuItem;
+				Gtk.MenuItem preferencesitem=UIManager.GetWidget("/menubar/SystemAction/preferencesAction") as Gtk.MenuItem;
+				Gtk.MenuItem uploaditem=UIManager.GetWidget("/menubar/SystemAction/harddiskAction") as Gtk.MenuItem;
 				IgeMacMenuGroup appgroup=IgeMacMenu.AddAppMenuGroup();
 				appgroup.AddMenuItem(aboutitem,"About AD2USB MonoGUI");
 				appgroup.AddMenuItem(preferencesitem,"Preferences");
@@ -181,7 +180,7 @@ namespace ad2usbgui
 			args.ExitApplication=true;
 			System.Exception e=(Exception)args.ExceptionObject;
 			MainWindow.log_exception("GLib.UnhandledExceptionHandler",e);
-			ErrorDialog.Exception((Exception) args.ExceptionObject);
+			ErrorDialog.Exception(e);
 		}
 
 		public static void Application_ThreadException(object sender, System.Threading.ThreadExceptionEventArgs e)
@@ -196,7 +195,7 @@ namespace ad2usbgui
 			string logmsg="Application Exception " + ex.Message + " ]";
 			Console.WriteLine(logmsg);			
 			MainWindow.log_exception("CurrentDomain_UnhandledException",ex);
-			ErrorDialog.Exception((Exception) e.ExceptionObject);			
+			ErrorDialog.Exception(ex);			
         }
 		
 		/// <summary>
@@ -700,7 +699,7 @@ namespace ad2usbgui
 			}
 			else
 			{
-				p=(Gdk.Pixbuf)qf.m_pixbufDict[ImageFile];
+				p=qf.m_pixbufDict[ImageFile];
 			}
 			return p;
 		}
@@ -914,14 +913,14 @@ namespace ad2usbgui
 			{
 				if(i < Line1.Length)
 				{
-					mylcd.DrawChar(i,0,(int)Line1[i],false);
+					mylcd.DrawChar(i,0,Line1[i],false);
 				}
 			}
 			for(int i=0; i < 24; i++)
 			{
 				if(i < Line2.Length)
 				{
-					mylcd.DrawChar(i,1,(int)Line2[i],false);
+					mylcd.DrawChar(i,1,Line2[i],false);
 				}
 			}
 			mylcd.Repaint();
@@ -939,11 +938,10 @@ namespace ad2usbgui
 			{
 				mylcd.Clear();				
 				string ss="     www.brilerel.com         Loading Please Stand By";
-				int si=0;
-				si=m_offsetsave;
+				int si=m_offsetsave;
 				for(int v=0;v<24;v++)
 				{
-					mylcd.DrawChar(v,0,(int)ss[si],false);
+					mylcd.DrawChar(v,0,ss[si],false);
 					si++;
 					if(si==ss.Length)
 					{
@@ -964,7 +962,7 @@ namespace ad2usbgui
 				pb=ProgressBarString(scroll_timer);
 				for(int v=0;v<24;v++)
 				{
-					mylcd.DrawChar(2 + v,1,(int)pb[v],false);
+					mylcd.DrawChar(2 + v,1,pb[v],false);
 				}
 			}
 			
@@ -975,13 +973,13 @@ namespace ad2usbgui
 				pb="     WWW.BRILEREL.COM     ";
 				for(int v=0;v<24;v++)
 				{
-					mylcd.DrawChar(v,0,(int)qf.m_Message.Text[v],false);
+					mylcd.DrawChar(v,0,qf.m_Message.Text[v],false);
 				}
 				
 				pb="         READY          ";
 				for(int v=0;v<24;v++)
 				{
-					mylcd.DrawChar(v,1,(int)qf.m_Message.Text[v],false);
+					mylcd.DrawChar(v,1,qf.m_Message.Text[v],false);
 				}
 			}
 			
@@ -1052,7 +1050,7 @@ namespace ad2usbgui
 				}			
 				
 				// handle command prompt
-				if(qf.m_Buffer.Length > 2 && b ==(int)'>' && qf.m_Buffer.Substring(0,2)=="!>") 
+				if(qf.m_Buffer.Length > 2 && b =='>' && qf.m_Buffer.Substring(0,2)=="!>") 
 				{
 					char c=Convert.ToChar(b);
 					qf.m_Buffer+=c;					
@@ -1062,7 +1060,7 @@ namespace ad2usbgui
 					qf.m_Buffer_Ready=true;										
 				}
 				
-				if(b ==(int)'\n')
+				if(b =='\n')
 				{
 					try
 					{
@@ -1084,7 +1082,7 @@ namespace ad2usbgui
 						HandleException("ReadThread->ProcessOnMessage",e);
 					}
 				}
-				else if (b != (int)'\r')
+				else if (b != '\r')
 				{
 					// anything but \r or \n adds the data to the buffer					
 					
@@ -1109,7 +1107,7 @@ namespace ad2usbgui
 								break;
 							}
 
-							mylcd.DrawChar(i,1,(int)qf.m_Buffer[i],false);
+							mylcd.DrawChar(i,1,qf.m_Buffer[i],false);
 						}
 						mylcd.Repaint();
 					}
@@ -1440,7 +1438,7 @@ namespace ad2usbgui
 			UInt32 d=Convert.ToUInt32("4" + Buffer.Substring(5,2));
 			UInt32 channel=Convert.ToUInt32(Buffer.Substring(8,2));
 			UInt32 status=Convert.ToUInt32(Buffer.Substring(11,2));
-			UInt32 newstatus=(uint)1;
+			UInt32 newstatus=1;
 			
 			// Channel is 1-based. Channel 3 gives 0x4. For status 0 the mask is inverted, so the
 			// AND below clears just that bit.
@@ -1539,7 +1537,7 @@ namespace ad2usbgui
 			UInt32 d=Convert.ToUInt32("4" + Buffer.Substring(5,2));
 			UInt32 channel=4 - Convert.ToUInt32(Buffer.Substring(8,2));
 			UInt32 status=Convert.ToUInt32(Buffer.Substring(11,2));
-			UInt32 newstatus=(uint)1;
+			UInt32 newstatus=1;
 			
 			newstatus<<=((int)channel);
 			if(status==0)
@@ -1688,10 +1686,9 @@ namespace ad2usbgui
 			UInt32 result=0;
 			try
 			{
-				string s3=fields[3].Substring(3,8);
 				// Characters 3..10 of field 3 are read as a hex address bitmap. A parse failure
 				// leaves it 0, so the line is dropped by the mask test.
-				result=Convert.ToUInt32(s3,16);
+				result=Convert.ToUInt32(fields[3].Substring(3,8),16);
 			}
 			catch
 			{
@@ -1798,7 +1795,7 @@ namespace ad2usbgui
 					string msg1="       UPLOADING        ";					
 					for(int i=0; i < 24; i++)
 					{							
-						mylcd.DrawChar(i,0,(int)msg1[i],false);							
+						mylcd.DrawChar(i,0,msg1[i],false);							
 					}
 				
 
@@ -1806,7 +1803,7 @@ namespace ad2usbgui
 					string progb=ProgressBarString(percent);
 					for(int i=0;i<24;i++)
 					{
-						mylcd.DrawChar(2 + i,1,(int)progb[i],false);	
+						mylcd.DrawChar(2 + i,1,progb[i],false);	
 					}				
 					mylcd.Repaint();
 				}
@@ -1856,11 +1853,11 @@ namespace ad2usbgui
 						// in inverse.
 						if(j + i2*16 + 1== qf.m_Message.Cursor+1)
 						{							
-							mylcd.DrawChar(j+4,i2,(int)qf.m_Message.Text[j+(i2*16)],true);
+							mylcd.DrawChar(j+4,i2,qf.m_Message.Text[j+(i2*16)],true);
 						}
 						else
 						{
-							mylcd.DrawChar(j+4,i2,(int)qf.m_Message.Text[j+(i2*16)],false);							
+							mylcd.DrawChar(j+4,i2,qf.m_Message.Text[j+(i2*16)],false);							
 						}
 					}
 				}
@@ -1888,8 +1885,7 @@ namespace ad2usbgui
 				return;
 			}
 			
-				object thread_lock=qf.m_thread_lock;
-				lock(thread_lock)
+				lock(qf.m_thread_lock)
 				{
 					string strTextFixed=strText;
 					if(bNewLine)
@@ -2034,8 +2030,7 @@ namespace ad2usbgui
 		/// </summary>
 		public void SendKeys(string strKeys)
 		{
-				object thread_lock=qf.m_thread_lock;
-				lock(thread_lock)
+				lock(qf.m_thread_lock)
 				{
 					bool success=false;
 					if(qf.m_SerialPort!=null && qf.m_SerialPort.IsOpen)
@@ -2425,8 +2420,8 @@ namespace ad2usbgui
 			currheight=m_layout_rectangle.Height;
 			currwidth=m_layout_rectangle.Width;			
 			
-			scalex=(double)currwidth / (double) origwidth;
-			scaley=(double)currheight / (double) origheight;
+			scalex=(double)currwidth / origwidth;
+			scaley=(double)currheight / origheight;
 			
 			int height;
 			bool redraw=false;
@@ -2462,8 +2457,8 @@ namespace ad2usbgui
 		            // A square that holds the largest ring. At scale 1 this is 60, so a 120x120
 		            // area around the centre is redrawn.
 		            int size=Math.Max(width , height) + 10;
-		            int x = (int)((double)s.Coords[0] * scalex);
-		            int y2 = (int)((double)s.Coords[1] * scaley);
+		            int x = (int)(s.Coords[0] * scalex);
+		            int y2 = (int)(s.Coords[1] * scaley);
 	                if(duration > 0 | redraw | s.RADIUS > 0)
 	                {
 	                	floorplandrawingarea.QueueDrawArea(x - size, y2 - size,size* 2, size* 2);
@@ -2477,8 +2472,8 @@ namespace ad2usbgui
 					// pixels apart.
 					width=94;
 					height=9;
-					int x = (int)((double)s.Coords[0] * scalex);
-					int y2 = (int)((double)s.Coords[1] * scaley);
+					int x = (int)(s.Coords[0] * scalex);
+					int y2 = (int)(s.Coords[1] * scaley);
 					floorplandrawingarea.QueueDrawArea(x,y2,width,height);
 		            qf.m_floorplansensors[i]=s;
 				}
@@ -2529,13 +2524,11 @@ namespace ad2usbgui
 			
 			// The first visible rectangle is taken as the drawing size. updatefloorplangraphic
 			// uses the same size.
-			Region gdkregion=floorplandrawingarea.GdkWindow.VisibleRegion;  // Returns gdkregion;
-			
-			m_layout_rectangle=gdkregion.GetRectangles()[0];
+			m_layout_rectangle=floorplandrawingarea.GdkWindow.VisibleRegion.GetRectangles()[0];
 			currheight=m_layout_rectangle.Height;
 			currwidth=m_layout_rectangle.Width;
-			scalex=(double)currwidth / (double) origwidth;
-			scaley=(double)currheight / (double) origheight;
+			scalex=(double)currwidth / origwidth;
+			scaley=(double)currheight / origheight;
 			Gdk.Rectangle invalidateregion=args.Event.Area;			
 			
 			// Save prescaled version if we don't have one to copy from.
@@ -2582,10 +2575,10 @@ namespace ad2usbgui
 							
 							// Coords x1,y1,x2,y2 are drawn as four rectangle edges in red, 3
 							// pixels wide.
-							win.DrawLine(gc,(int)((double)s.Coords[0] * scalex),(int)((double)s.Coords[1] * scaley),(int)((double)s.Coords[2] * scalex),(int)((double)s.Coords[1] * scaley));
-							win.DrawLine(gc,(int)((double)s.Coords[2] * scalex),(int)((double)s.Coords[1] *scaley),(int)((double)s.Coords[2] * scalex),(int)((double)s.Coords[3] * scaley));
-							win.DrawLine(gc,(int)((double)s.Coords[2] * scalex),(int)((double)s.Coords[3] *scaley),(int)((double)s.Coords[0] * scalex),(int)((double)s.Coords[3] * scaley));
-							win.DrawLine(gc,(int)((double)s.Coords[0] * scalex),(int)((double)s.Coords[3] *scaley),(int)((double)s.Coords[0] * scalex),(int)((double)s.Coords[1] * scaley));								
+							win.DrawLine(gc,(int)(s.Coords[0] * scalex),(int)(s.Coords[1] * scaley),(int)(s.Coords[2] * scalex),(int)(s.Coords[1] * scaley));
+							win.DrawLine(gc,(int)(s.Coords[2] * scalex),(int)(s.Coords[1] *scaley),(int)(s.Coords[2] * scalex),(int)(s.Coords[3] * scaley));
+							win.DrawLine(gc,(int)(s.Coords[2] * scalex),(int)(s.Coords[3] *scaley),(int)(s.Coords[0] * scalex),(int)(s.Coords[3] * scaley));
+							win.DrawLine(gc,(int)(s.Coords[0] * scalex),(int)(s.Coords[3] *scaley),(int)(s.Coords[0] * scalex),(int)(s.Coords[1] * scaley));								
 						}
 					}
 		            else if(s.Layout=="radar")
@@ -2593,14 +2586,12 @@ namespace ad2usbgui
 						if(s.RADIUS > 0)
 						{
 				            gc.SetLineAttributes(2, LineStyle.Solid, CapStyle.Butt, JoinStyle.Round);
-					        int cc = 10;				            
-				            double scale=(double)(20-s.AlertDuration) * 0.01;
 				
 				            // One ring per 10 units up to the current radius. GDK arc angles are
 				            // in 1/64 degree, so 360*64 is a full circle.
-				            for(int j = cc; j <= s.RADIUS; j += 10)
+				            for(int j = 10; j <= s.RADIUS; j += 10)
 				            {				            	
-				                win.DrawArc(gc, false,(int)((double)s.Coords[0] * scalex) - (int)((double)(j) * scalex / 2),(int)((double)s.Coords[1] * scaley) - (int)((double)(j) * scalex / 2),(int)((double)(j) * scalex), (int)((double)(j) * scalex),0,360 * 64);
+				                win.DrawArc(gc, false,(int)(s.Coords[0] * scalex) - (int)(j * scalex / 2),(int)(s.Coords[1] * scaley) - (int)(j * scalex / 2),(int)(j * scalex), (int)(j * scalex),0,360 * 64);
 				            }
 						}
 		            }
@@ -2626,7 +2617,7 @@ namespace ad2usbgui
 						for(int j=0; j < max; j++)
 						{
 							z=BinState & n;
-							win.DrawRectangle(gc, z > 0, (int)((double)s.Coords[0] * scalex) + j * 11,(int)((double)s.Coords[1] *scaley), 8,8);																						
+							win.DrawRectangle(gc, z > 0, (int)(s.Coords[0] * scalex) + j * 11,(int)(s.Coords[1] *scaley), 8,8);																						
 		                    BinState >>= 1;							
 						}
 					}
@@ -2634,7 +2625,7 @@ namespace ad2usbgui
 			}
 			        
 
-        	((GLib.SignalArgs)args).RetVal = true;
+        	args.RetVal = true;
 		}
 
 		/// <summary>

@@ -137,7 +137,7 @@ public class KeypadBitMaskInput : Gtk.Dialog
 	/// Any response other than OK keeps the original mask, including Cancel and closing the window.
 	/// </summary>
 	protected virtual void OnResponse (object o, Gtk.ResponseArgs args) {
-		if( (int) args.ResponseId == (int) Gtk.ResponseType.Ok ) {
+		if( args.ResponseId == Gtk.ResponseType.Ok ) {
 
 			// This must be the exact inverse of the constructor's unpacking. Button 8 is shifted
 			// in first and ends as bit 31 after 31 shifts; button 25 is shifted in last and

@@ -293,8 +293,7 @@ namespace ad2usbgui.dynamic.modules
 			{
 				using MailMessage mail = new MailMessage();
 				mail.To.Add(myConfig.mail_to);
-				MailAddress messageis = new MailAddress(myConfig.mail_from);
-				mail.From = messageis;
+				mail.From = new MailAddress(myConfig.mail_from);
 				mail.Subject = "AD2USBGUI Alert: " + Subject;
 				mail.Body = AlertMessage;
 

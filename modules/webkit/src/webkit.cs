@@ -137,7 +137,7 @@ namespace ad2usbgui.dynamic.modules
 			WebKit.WebView webview = new WebKit.WebView();
 			// An empty start_url element in the settings file reaches Open unchecked.
 			webview.Open(myConfig.start_url);
-	                ((Gtk.Container)scrollwindow).Add(webview);
+	                scrollwindow.Add(webview);
 
 			// Add the main container to the notebook
 			QuantumFoam.m_notebook.AppendPage(layout, tabwidget);
