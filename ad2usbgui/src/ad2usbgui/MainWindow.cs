@@ -485,14 +485,14 @@ namespace ad2usbgui
 				typecolumn=new TreeViewColumn("TYPE",new CellRendererText(), "text", TreeStoreColumns.TYPE);
 				typecolumn.Clickable=true;
 				typecolumn.SortIndicator=true;
-			   typecolumn.SortColumnId=0;
+			   typecolumn.SortColumnId=TreeStoreColumns.TYPE;
 				qf.m_RFTreeView.AppendColumn(typecolumn);
 				
 				TreeViewColumn namecolumn;				
 				namecolumn=new TreeViewColumn("ID",new CellRendererText(), "text", TreeStoreColumns.NAME);
 				namecolumn.Clickable=true;
 				namecolumn.SortIndicator=true;
-			   namecolumn.SortColumnId=1;
+			   namecolumn.SortColumnId=TreeStoreColumns.NAME;
 				qf.m_RFTreeView.AppendColumn(namecolumn);
 	
 				TreeViewColumn datecolumn;				
@@ -504,7 +504,7 @@ namespace ad2usbgui
 	
 				// Newest first by the date-text column. The Date header sorts on column 7, the
 				// ticks text.
-				store.SetSortColumnId(2,SortType.Descending);
+				store.SetSortColumnId(TreeStoreColumns.DATESTRING,SortType.Descending);
 
 				CellRendererPixbuf CellPB = new CellRendererPixbuf();
 				TreeViewColumn picturecolumn = new TreeViewColumn("STATUS ICONS", CellPB, "pixbuf", TreeStoreColumns.IMAGE_STRIP);
@@ -1369,7 +1369,7 @@ namespace ad2usbgui
                 	if(serialnumber==d)
                 	{
                 		found=true;
-						ts.SetValue(iter,2,dt.ToString());
+						ts.SetValue(iter,TreeStoreColumns.DATESTRING,dt.ToString());
                 		// The previous status moves to column 6 before column 5 is replaced.
                 		ts.SetValue(iter,6,ts.GetValue(iter,5));
                 		ts.SetValue(iter,5,Buffer.Substring(13,2));
@@ -1469,7 +1469,7 @@ namespace ad2usbgui
 					{
 						newstatus&=old;
 					}
-					ts.SetValue(iter,2,dt.ToString());
+					ts.SetValue(iter,TreeStoreColumns.DATESTRING,dt.ToString());
 					ts.SetValue(iter,6,ts.GetValue(iter,5));
 					ts.SetValue(iter,5,newstatus.ToString("x"));
 					ts.SetValue(iter,7,Convert.ToString(dt.Ticks));					
@@ -1564,7 +1564,7 @@ namespace ad2usbgui
 						{
 							newstatus&=old;
 						}
-						ts.SetValue(iter,2,dt.ToString());
+						ts.SetValue(iter,TreeStoreColumns.DATESTRING,dt.ToString());
 						ts.SetValue(iter,6,ts.GetValue(iter,5));
 						ts.SetValue(iter,5,newstatus.ToString("x"));
 						ts.SetValue(iter,7,Convert.ToString(dt.Ticks));					

@@ -232,8 +232,8 @@ namespace ad2usbgui.dynamic.modules
 			// old status as hex strings, 8 the id.
 			Gtk.TreeStore myListStore = (Gtk.TreeStore)QuantumFoam.m_RFTreeView.Model;
 			uint zone = Convert.ToUInt32(myListStore.GetValue(iter, 8));
-			string zone_name = (string)myListStore.GetValue(iter, 1);
-			string list_type = (string)myListStore.GetValue(iter, 0);
+			string zone_name = (string)myListStore.GetValue(iter, TreeStoreColumns.NAME);
+			string list_type = (string)myListStore.GetValue(iter, TreeStoreColumns.TYPE);
 			int next_status = Convert.ToInt32((string)myListStore.GetValue(iter, 5), 16);
 			int last_status = Convert.ToInt32((string)myListStore.GetValue(iter, 6), 16);
 			QuantumFoam.InsertTextView("!MS> Item List changed name: " + zone_name + " id: " + zone, false, true);
