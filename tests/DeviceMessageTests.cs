@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Threading;
 using Xunit;
 
 namespace ad2usbgui.tests
@@ -49,6 +50,9 @@ namespace ad2usbgui.tests
 				string window = run.Window("AD2USB Virtual Keypad");
 				run.Send(window, "key Right");
 				double before = run.ColorShare(window, "#FF0000");
+				// no alert yet: no ring grows and no outline blinks
+				Thread.Sleep(500);
+				Assert.Equal(before, run.ColorShare(window, "#FF0000"));
 				run.Feed("!RFX:0123456,80", "!RFX:0234567,80");
 				run.AssertOutput("!RFX:0234567,80");
 				Assert.True(ProgramRun.WaitUntil(() => run.ColorShare(window, "#FF0000") > before, 5));

@@ -147,7 +147,8 @@ namespace ad2usbgui
       set { m_restore_color = value; }
     }
     /// <summary>
-    /// Reads back the whole seconds left. Once the window has passed it is zero or negative.
+    /// Reads back the whole seconds left. Once the window has passed, or before any alert, it is
+    /// zero or negative (held within int's range).
     /// </summary>
     public int AlertDuration
     {
@@ -155,7 +156,7 @@ namespace ad2usbgui
       {
         TimeSpan ts;
         ts = m_alert_till - DateTime.Now;
-        return (int)ts.TotalSeconds;
+        return (int)Math.Max(ts.TotalSeconds, int.MinValue);
       }
       set
       {
